@@ -52,19 +52,19 @@ namespace Comando
 
             var integracaoDefaultTime = ConfigurationManager.AppSettings["defaultTime"];
 
-            if (!IsIntegrated(TipoServico.NotaFiscal.ToString()))
+            if (!IsIntegrated(TipoServico.AtualizacaoPesquisaPreco.ToString()))
             {
-                AddIntegration(TipoServico.NotaFiscal.ToString(), int.Parse(integracaoDefaultTime));
+                AddIntegration(TipoServico.AtualizacaoPesquisaPreco.ToString(), int.Parse(integracaoDefaultTime));
             }
 
-            if (!IsIntegrated(TipoServico.ValidadeProduto.ToString()))
+            if (!IsIntegrated(TipoServico.RemarcacaoPrecoVenda.ToString()))
             {
-                AddIntegration(TipoServico.ValidadeProduto.ToString(), int.Parse(integracaoDefaultTime));
+                AddIntegration(TipoServico.RemarcacaoPrecoVenda.ToString(), int.Parse(integracaoDefaultTime));
             }
 
-            if (!IsIntegrated(TipoServico.PesquisaPreco.ToString()))
+            if (!IsIntegrated(TipoServico.AtualizacaoPesquisaPrecoNegociacao.ToString()))
             {
-                AddIntegration(TipoServico.PesquisaPreco.ToString(), int.Parse(integracaoDefaultTime));
+                AddIntegration(TipoServico.AtualizacaoPesquisaPrecoNegociacao.ToString(), int.Parse(integracaoDefaultTime));
             }
 
             _logger.Information("Arquivo XML verificado com sucesso.");

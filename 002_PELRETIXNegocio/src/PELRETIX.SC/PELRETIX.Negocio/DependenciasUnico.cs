@@ -1,4 +1,5 @@
 using AutoMapper;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using PELRETIX.Infraestrutura.Interfaces;
 using PELRETIX.Infraestrutura.Interfaces.IRepositorios;
@@ -31,6 +32,8 @@ namespace PELRETIX.Negocio
             .WriteTo.RollingFile(ConfigurationManager.AppSettings["logsErrorFolderPath"], restrictedToMinimumLevel: Serilog.Events.LogEventLevel.Error, retainedFileCountLimit: 31, outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level}] {Message}{NewLine}{Exception}")
             .CreateLogger();
             services.AddSingleton<ILogger>(logger);
+
+            services.AddDbContext<PELRETIX.Contexto.Contexto>(opcoes => opcoes.UseNpgsql(ConfigurationManager.ConnectionStrings["Contexto"].ConnectionString));
 
             services.AddScoped<IUnico, Unico>();
             

@@ -2,6 +2,7 @@ using PELRETIX.Dominio;
 using PELRETIX.Infraestrutura.Interfaces;
 using PELRETIX.Negocio.Interfaces;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace PELRETIX.Negocio
@@ -20,7 +21,7 @@ namespace PELRETIX.Negocio
 
         public async Task<List<Exemplo>> ListarExemplos()
         {
-            return await Task.Run(() => new List<Exemplo>());
+            return await Task.Run(() => _Unico.ExemploRepositorio.ListarTodos().ToList());
         }
     }
 }

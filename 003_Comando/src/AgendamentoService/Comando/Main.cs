@@ -523,7 +523,7 @@ namespace Comando
                         }
                         else
                         {
-                            auxDataProximaExecucao = auxDataProximaExecucao.AddMonths(1);
+                            auxDataProximaExecucao = new DateTime(auxDataProximaExecucao.Year, auxDataProximaExecucao.Month, 1).AddMonths(1);
                         }
                     }
 

@@ -1,0 +1,4 @@
+CREATE TABLE IF NOT EXISTS "Exemplo" (
+    "Id" serial PRIMARY KEY,
+    "Nome" varchar(100)
+);

@@ -1,0 +1,9 @@
+using PELRETIX.Infraestrutura.Interfaces.IRepositorios;
+
+namespace PELRETIX.Infraestrutura.Interfaces
+{
+    public interface IUnico : IUnitOfWork<Contexto.Contexto>
+    {
+        IExemploRepositorio ExemploRepositorio { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace PELRETIX.Infraestrutura.Interfaces
+{
+    public interface IUnitOfWork<TContexto> : IDisposable
+    {
+        void Salvar();
+    }
+}

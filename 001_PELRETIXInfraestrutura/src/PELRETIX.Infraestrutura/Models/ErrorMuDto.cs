@@ -1,0 +1,7 @@
+namespace PELRETIX.Infraestrutura.Models
+{
+    public class ErrorMuDto
+    {
+        public string UserMessage { get; set; }
+    }
+}
