@@ -36,6 +36,7 @@ namespace PELRETIX.Testes
             {
                 var integracao = xml.Elements().Single(e => (string)e.Attribute("Nome") == thread.ToString());
                 Assert.Equal(DateTime.Today.AddDays(1), (DateTime)integracao.Attribute("ProximaExecucao"));
+                Assert.Equal(ConfigurationManager.AppSettings["defaultTime"], (string)integracao.Attribute("TempoEspera"));
             }
         }
 

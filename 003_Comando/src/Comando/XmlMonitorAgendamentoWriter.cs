@@ -80,7 +80,7 @@ namespace Comando
             var agendamento = new XElement("Integracao");
 
             agendamento.Add(new XAttribute("Nome", nome));
-            agendamento.Add(new XAttribute("TempoEspera", "10"));
+            agendamento.Add(new XAttribute("TempoEspera", tempo));
             agendamento.Add(new XAttribute("ProximaExecucao", ""));
             agendamento.Add(new XAttribute("UltimaExecucao", ""));
 
