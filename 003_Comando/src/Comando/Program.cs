@@ -16,21 +16,19 @@ namespace Comando
         {
             var modoDebug = false;
             var modoConsole = false;
-            var rpaPesquisaPreco = false;
-            var rpaNotaFiscal = false;
-            var rpaValidadeProduto = false;
-            bool comprasFenvino = true;
+            var rodarAtualizacaoPesquisaPrecoNegociacao = false;
+            var rodarAtualizacaoPesquisaPreco = false;
+            var rodarRemarcacaoPrecoVenda = false;
+            bool rodarTodasThreads = true;
 
             var services = new ServiceCollection();
             DependenciasUnico.Injetar(services);
             var serviceProvider = services.BuildServiceProvider();
             var mapper = serviceProvider.GetRequiredService<IMapper>();
-            var muWriteRepository = serviceProvider.GetRequiredService<IMURepository>();
+            var muRepository = serviceProvider.GetRequiredService<IMURepository>();
             var logger = serviceProvider.GetRequiredService<ILogger>();
 
-            ElmahErrorWriter.SetInterfaces(mapper, muWriteRepository, logger);
-
-            comprasFenvino = true;
+            ElmahErrorWriter.SetInterfaces(mapper, muRepository, logger);
 
             try
             {
@@ -39,26 +37,26 @@ namespace Comando
                     switch (item)
                     {
                         case "APP":
-                            rpaNotaFiscal = true;
-                            comprasFenvino = false;
+                            rodarAtualizacaoPesquisaPreco = true;
+                            rodarTodasThreads = false;
                             break;
                         case "X":
-                            comprasFenvino = true;
+                            rodarTodasThreads = true;
                             break;
                         case "RPV":
-                            rpaValidadeProduto = true;
-                            comprasFenvino = false;
+                            rodarRemarcacaoPrecoVenda = true;
+                            rodarTodasThreads = false;
                             break;
                         case "RPN":
-                            rpaPesquisaPreco = true;
-                            comprasFenvino = false;
+                            rodarAtualizacaoPesquisaPrecoNegociacao = true;
+                            rodarTodasThreads = false;
                             break;
                         default:
                             break;
                     }
                 }
 
-                var monitorAgendamentoService = new Main(rpaNotaFiscal, rpaPesquisaPreco, rpaValidadeProduto, comprasFenvino, serviceProvider.GetRequiredService<IMURepository>(), serviceProvider.GetRequiredService<IAgendamentoService>(), serviceProvider.GetRequiredService<ILogger>());
+                var monitorAgendamentoService = new Main(rodarAtualizacaoPesquisaPreco, rodarAtualizacaoPesquisaPrecoNegociacao, rodarRemarcacaoPrecoVenda, rodarTodasThreads, serviceProvider.GetRequiredService<IMURepository>(), serviceProvider.GetRequiredService<IAgendamentoService>(), serviceProvider.GetRequiredService<ILogger>());
 
                 if (modoConsole)
                 {
