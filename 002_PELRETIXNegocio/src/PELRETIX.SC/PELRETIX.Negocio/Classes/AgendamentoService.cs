@@ -44,7 +44,7 @@ namespace PELRETIX.Negocio.Classes
         {
             if (dataProximaExecucao.HasValue && DateTime.Now >= dataProximaExecucao)
             {
-                _logger.Information($"Iniciando processamento " +$"[ProcessarAtualizacaoPesquisaPreco] - {"idTipoServico="}" + idTipoServico.ToString()+ " - " + DateTime.Now.ToString());                
+                _logger.Information("Iniciando processamento [ProcessarAtualizacaoPesquisaPreco] - idTipoServico=" + idTipoServico.ToString()+ " - " + DateTime.Now.ToString());                
                 ConfigurarLog(TipoServico.ProcessarAtualizacaoPesquisaPreco);
                 ObterTokenApiMU();
 
@@ -76,8 +76,8 @@ namespace PELRETIX.Negocio.Classes
                     _logger.Information("ProcessarAtualizacaoPesquisaPreco - erro - " + ex);
                     ElmahErrorWriter.GravarElmahError(ex);
                 }
-                _logger.Information($"Finalizado processamento " +
-                    $"[ProcessarAtualizacaoPesquisaPreco] - {"idTipoServico="}" + idTipoServico.ToString() + " - " + DateTime.Now.ToString());
+                _logger.Information("Finalizado processamento " +
+                    "[ProcessarAtualizacaoPesquisaPreco] - idTipoServico=" + idTipoServico.ToString() + " - " + DateTime.Now.ToString());
             }
         }
 
