@@ -69,7 +69,7 @@ namespace PELRETIX.Infraestrutura.Repositorios
 
         public void ObterTokenApiMU(ILogger _logger)
         {
-            var token = _token == null || _token.Token == null;
+            var semToken = _token == null || _token.Token == null;
 
             var forcarAutenticacao = true;
 
@@ -137,7 +137,7 @@ namespace PELRETIX.Infraestrutura.Repositorios
                 _logger.Information("Token: ***");
                 _logger.Information("Data de expiração: " + _token.Expiracao.ToString());
 
-                if (token)
+                if (semToken)
                 {
                     try
                     {
