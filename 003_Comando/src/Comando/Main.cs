@@ -383,8 +383,6 @@ namespace Comando
                 _logger.Information("CalculaProximaExecucao - " + ciclo?.ToString());
 
                 var agora = DateTime.Now;
-                var diaAtual = agora.Day;
-                var diaSemana = Convert.ToInt32(agora.DayOfWeek);
 
                 #region Proxima Execução
 
