@@ -407,60 +407,60 @@ namespace Comando
                 {
                     for (int i = 0; i <= 7; i++)
                     {
-                        if (ciclo.Domingo == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 0
+                        if (ciclo.Domingo == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Sunday
                             && auxDataProximaExecucao.ToShortDateString() == DateTime.Now.ToShortDateString()
                             && Tempo1MaiorQueTempo2(hora, min, sec, agora.Hour, agora.Minute, agora.Second))
                             break;
-                        else if (ciclo.Domingo == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 0
+                        else if (ciclo.Domingo == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Sunday
                             && auxDataProximaExecucao.ToShortDateString() != DateTime.Now.ToShortDateString())
                             break;
 
-                        else if (ciclo.Segunda == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 1
+                        else if (ciclo.Segunda == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Monday
                             && auxDataProximaExecucao.ToShortDateString() == DateTime.Now.ToShortDateString()
                             && Tempo1MaiorQueTempo2(hora, min, sec, agora.Hour, agora.Minute, agora.Second))
                             break;
-                        else if (ciclo.Segunda == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 1
+                        else if (ciclo.Segunda == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Monday
                             && auxDataProximaExecucao.ToShortDateString() != DateTime.Now.ToShortDateString())
                             break;
 
-                        else if (ciclo.Terca == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 2
+                        else if (ciclo.Terca == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Tuesday
                             && auxDataProximaExecucao.ToShortDateString() == DateTime.Now.ToShortDateString()
                             && Tempo1MaiorQueTempo2(hora, min, sec, agora.Hour, agora.Minute, agora.Second))
                             break;
-                        else if (ciclo.Terca == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 2
+                        else if (ciclo.Terca == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Tuesday
                             && auxDataProximaExecucao.ToShortDateString() != DateTime.Now.ToShortDateString())
                             break;
 
-                        else if (ciclo.Quarta == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 3
+                        else if (ciclo.Quarta == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Wednesday
                             && auxDataProximaExecucao.ToShortDateString() == DateTime.Now.ToShortDateString()
                             && Tempo1MaiorQueTempo2(hora, min, sec, agora.Hour, agora.Minute, agora.Second))
                             break;
-                        else if (ciclo.Quarta == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 3
+                        else if (ciclo.Quarta == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Wednesday
                             && auxDataProximaExecucao.ToShortDateString() != DateTime.Now.ToShortDateString())
                             break;
 
-                        else if (ciclo.Quinta == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 4
+                        else if (ciclo.Quinta == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Thursday
                             && auxDataProximaExecucao.ToShortDateString() == DateTime.Now.ToShortDateString()
                             && Tempo1MaiorQueTempo2(hora, min, sec, agora.Hour, agora.Minute, agora.Second))
                             break;
-                        else if (ciclo.Quinta == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 4
+                        else if (ciclo.Quinta == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Thursday
                             && auxDataProximaExecucao.ToShortDateString() != DateTime.Now.ToShortDateString())
                             break;
 
-                        else if (ciclo.Sexta == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 5
+                        else if (ciclo.Sexta == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Friday
                             && auxDataProximaExecucao.ToShortDateString() == DateTime.Now.ToShortDateString()
                             && Tempo1MaiorQueTempo2(hora, min, sec, agora.Hour, agora.Minute, agora.Second))
                             break;
-                        else if (ciclo.Sexta == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 5
+                        else if (ciclo.Sexta == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Friday
                             && auxDataProximaExecucao.ToShortDateString() != DateTime.Now.ToShortDateString())
                             break;
 
 
-                        else if (ciclo.Sabado == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 6
+                        else if (ciclo.Sabado == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Saturday
                             && auxDataProximaExecucao.ToShortDateString() == DateTime.Now.ToShortDateString()
                             && Tempo1MaiorQueTempo2(hora, min, sec, agora.Hour, agora.Minute, agora.Second))
                             break;
-                        else if (ciclo.Sabado == 1 && Convert.ToInt32(auxDataProximaExecucao.DayOfWeek) == 6
+                        else if (ciclo.Sabado == 1 && auxDataProximaExecucao.DayOfWeek == DayOfWeek.Saturday
                             && auxDataProximaExecucao.ToShortDateString() != DateTime.Now.ToShortDateString())
                             break;
 
