@@ -144,8 +144,7 @@ namespace Comando
 
                         if (string.IsNullOrEmpty(proximaExecucao))
                         {
-                            var now = DateTime.Now;
-                            time = now.AddMinutes(Convert.ToDouble(integracao?.Attribute("TempoEspera")?.Value));
+                            time = DateTime.Now.AddMinutes(Convert.ToDouble(integracao?.Attribute("TempoEspera")?.Value));
                         }
                         else
                         {
